@@ -193,7 +193,7 @@ namespace DradeDor
                 serializer.MaxJsonLength = Int32.MaxValue;
                 string jsonDataStr = serializer.Serialize(data);
 
-                var request = WebRequest.Create("http://203.0.113.10:9002/mt_translate") as HttpWebRequest;
+                var request = WebRequest.Create((Environment.GetEnvironmentVariable("JALRIDOR_SERVER") ?? "http://203.0.113.10:9002") + "/mt_translate") as HttpWebRequest;
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 using (var streamWrite = new StreamWriter(request.GetRequestStream()))
