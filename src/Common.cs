@@ -344,7 +344,7 @@ namespace DradeDor
             string service = "tmt";
             string endpoint = "tmt.tencentcloudapi.com";
             string region = "ap-beijing";
-            string action = "TextTranslate";
+            string action = "TextTranslateBatch";
             string version = "2018-03-21";
             DateTime date = DateTime.UtcNow;
 
