@@ -49,6 +49,7 @@ namespace DradeDor.Tests
         {
             return results.Select(result => result.Translation.Text).ToArray();
         }
+
         private static TranslationResult[] translate(string settings, params string[] texts)
         {
             PluginDirectorBase director = new DradeDorPluginDirector();
