@@ -203,6 +203,8 @@ namespace DradeDor
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 StreamReader myStreamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                 string retString = myStreamReader.ReadToEnd();
+                myStreamReader.Close();
+                response.Close();
 
                 MT_Return returnstr = serializer.Deserialize<MT_Return>(retString);
                 if (returnstr.data != null)
@@ -229,10 +231,12 @@ namespace DradeDor
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                if (response.StatusCode == HttpStatusCode.OK)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    return true;
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        return true;
+                    }
                 }
             }
             catch (WebException e)
@@ -352,7 +356,7 @@ namespace DradeDor
             tencent_MT_Multiple.SourceTextList = sourcelist.ToArray();
             tencent_MT_Multiple.Source = sourcelang;
             tencent_MT_Multiple.Target = targetlang;
-            tencent_MT_Multiple.ProjectId = int.Parse(appid);
+            tencent_MT_Multiple.ProjectId = appid == "" ? 0 : int.Parse(appid);
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             serializer.MaxJsonLength = Int32.MaxValue;
 
@@ -379,6 +383,8 @@ namespace DradeDor
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     StreamReader myStreamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     string retString = myStreamReader.ReadToEnd();
+                    myStreamReader.Close();
+                    response.Close();
 
                     MT_Return_Multiple returnstr = serializer.Deserialize<MT_Return_Multiple>(retString);
                     if (returnstr.Response.TargetTextList != null)

@@ -112,11 +112,13 @@ namespace DradeDor.Tests
             Assert.All(results, result => Assert.IsType<WebException>(result.Exception));
         }
 
-        [Fact]
-        public void BaiduWithoutAppIdSendsNothing()
+        [Theory]
+        [InlineData("Baidu")]
+        [InlineData("Tencent")]
+        public void WithoutAppIdNothingIsSent(string engine)
         {
-            TranslationResult[] results = translate("{\"Engine\":\"Baidu\",\"AppId\":\"\",\"SecretKey\":\"k\"}", "Hello", "World");
-            Assert.All(results, result => Assert.Equal("Baidu returned no translation", result.Exception.Message));
+            TranslationResult[] results = translate("{\"Engine\":\"" + engine + "\",\"AppId\":\"\",\"SecretId\":\"i\",\"SecretKey\":\"k\"}", "Hello", "World");
+            Assert.All(results, result => Assert.Equal(engine + " returned no translation", result.Exception.Message));
         }
 
         [Fact]
