@@ -239,9 +239,8 @@ namespace DradeDor
                     }
                 }
             }
-            catch (WebException e)
+            catch (WebException)
             {
-                string f = e.Message.ToString();
                 return false;
             }
             return false;
