@@ -342,8 +342,6 @@ namespace DradeDor
                 sourcelist.Add(inputlist[i][1]);
             }
 
-            string secretId = secretid;
-            string secretKey = secretkey;
             string service = "tmt";
             string endpoint = "tmt.tencentcloudapi.com";
             string region = "ap-beijing";
@@ -361,7 +359,7 @@ namespace DradeDor
 
             string requestPayload = serializer.Serialize(tencent_MT_Multiple);
 
-            var headers = TencentBuildHeaders(secretId, secretKey, service, endpoint, region, action, version, date, requestPayload);
+            var headers = TencentBuildHeaders(secretid, secretkey, service, endpoint, region, action, version, date, requestPayload);
 
             await Task.Run(() =>
             {
