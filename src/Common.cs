@@ -60,8 +60,8 @@ namespace DradeDor
 
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             serializer.MaxJsonLength = Int32.MaxValue;
-            string filecontet = getFileContent(file);
-            Parse_Json parsejson = serializer.Deserialize<Parse_Json>(filecontet);
+            string filecontent = getFileContent(file);
+            Parse_Json parsejson = serializer.Deserialize<Parse_Json>(filecontent);
             for (int i = 0; i < parsejson.Data.Length; i++)
             {
                 if (parsejson.Data[i].Engine.ToLower() == engine.ToLower())
